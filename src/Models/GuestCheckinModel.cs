@@ -191,7 +191,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 var responseUserInfo = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, Phone), 1).Data;
                 // On a failed lookup an error shows for three seconds and the screen stays open
                 // with no check-in data stored.
-                if (responseUserInfo == null || responseUserInfo.Status != Awesome.Iiko.SailPlayClients.Base.Enums.SailPlayResult.Success)
+                if (responseUserInfo == null || responseUserInfo.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Success)
                 {
                     _operationService.AddErrorMessage(String.Format(CultureHelper.GetCultureString("string_failed_get_user_phone_number_info"), Phone),
                         "SailPlayPlugin", TimeSpan.FromSeconds(3));
@@ -204,7 +204,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             else if (!String.IsNullOrWhiteSpace(CardNumber))
             {
                 var responseUserInfo = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.CardNumber, CardNumber), 1).Data;
-                if (responseUserInfo == null || responseUserInfo.Status != Awesome.Iiko.SailPlayClients.Base.Enums.SailPlayResult.Success)
+                if (responseUserInfo == null || responseUserInfo.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Success)
                 {
                     _operationService.AddErrorMessage(String.Format(CultureHelper.GetCultureString("string_failed_get_user_card_number_info"), CardNumber),
                         "SailPlayPlugin", TimeSpan.FromSeconds(3));
@@ -218,13 +218,13 @@ namespace SailPlayPlugin.App.Wpf.Models
             }
             else
             {
-                // This branch does not return, so the guest info screen still opens with no guest
-                // checked in.
+                // Without a phone or card nobody is checked in, so the screen stays open.
                 _operationService.AddErrorMessage(CultureHelper.GetCultureString("string_you_must_enter_phone_or_card_number"),
                     "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                return;
             }
 
-            // Reached after a successful lookup, or after the empty-input error message.
+            // Reached only after a successful lookup.
             PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(_orderId, _viewManager, _operationService, _onError));
         }
     }

@@ -169,7 +169,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                         DateTime inputDate   = DateTime.Parse(CorrectBirthDate);
                         // Only dates strictly before now are accepted, so today's date or any
                         // future date is rejected.
-                        DateTime currentDate = DateTimeOffset.Now.DateTime;
+                        DateTime currentDate = DateTimeOffset.Now.Date;
 
                         return inputDate < currentDate;
                     }

@@ -364,7 +364,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 while (NumberSecondsBeforeSending > 0 || e.Cancel)
                 {
                     Thread.Sleep((int)TimeSpan.FromSeconds(1).TotalMilliseconds);
-                    NumberSecondsBeforeSending--;
+                    NumberSecondsBeforeSending = Math.Max(NumberSecondsBeforeSending - 1, 0);
                 }
             }
             catch (Exception ex)

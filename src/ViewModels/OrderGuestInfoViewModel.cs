@@ -43,7 +43,7 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
         public Visibility PrivilegeVisibility { get => Model?.PrivilegeVisibility ?? Visibility.Hidden; set => Model.PrivilegeVisibility = value; }
 
         public ObservableCollection<Product> FavoriteProductCollection { get => Model?.FavoriteProductCollection; set => Model.FavoriteProductCollection = value; }
-        public ObservableCollection<Product> RecommendationProductCollection { get => Model?.RecommendationProductCollection; set => Model.FavoriteProductCollection = value; }
+        public ObservableCollection<Product> RecommendationProductCollection { get => Model?.RecommendationProductCollection; set => Model.RecommendationProductCollection = value; }
         public ObservableCollection<MarketingAction> PersonalActionCollection { get => Model?.PersonalActionCollection; set => Model.PersonalActionCollection = value; }
         public ObservableCollection<OrderHistory> OrdersHistoryView => Model?.OrdersHistoryView;
         public ObservableCollection<PointsHistory> PointsHistoryView => Model?.PointsHistoryView;
@@ -78,8 +78,8 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
         public RelayCommand UpOrdersHistoryIndexViewCommand => new RelayCommand(_ => { Model?.UpOrdersHistoryIndexView(); });
         public RelayCommand DownOrdersHistoryIndexViewCommand => new RelayCommand(_ => { Model?.DownOrdersHistoryIndexView(); });
         public RelayCommand OrdersHistorySelectCommand => new RelayCommand(_ => { Model?.OrdersHistorySelect(); }, _ => (OrdersHistoryVisibility != Visibility.Visible));
-        public RelayCommand UpPointsHistoryIndexViewCommand => new RelayCommand(_ => { Model?.DownOrdersHistoryIndexView(); });
-        public RelayCommand DownPointsHistoryIndexViewCommand => new RelayCommand(_ => { Model?.DownOrdersHistoryIndexView(); });
+        public RelayCommand UpPointsHistoryIndexViewCommand => new RelayCommand(_ => { Model?.UpPointsHistoryIndexView(); });
+        public RelayCommand DownPointsHistoryIndexViewCommand => new RelayCommand(_ => { Model?.DownPointsHistoryIndexView(); });
         public RelayCommand PointsHistorySelectCommand => new RelayCommand(_ => { Model?.PointsHistorySelect(); }, _ => (PointsHistoryVisibility != Visibility.Visible));
         public RelayCommand PrivilegeSelectCommand => new RelayCommand(_ => { Model?.PrivilegeSelect(); }, _ => (PrivilegeVisibility != Visibility.Visible));
 

@@ -1,0 +1,35 @@
+using SailPlayPlugin.App.Wpf.Base;
+using SailPlayPlugin.App.Wpf.Models;
+
+namespace SailPlayPlugin.App.Wpf.ViewModels
+{
+    /// <summary>
+    /// View model for issuing a new card to a guest confirmed by an SMS code.
+    /// </summary>
+    class NewCardViewModel : BaseViewModel
+    {
+        public new NewCardModel Model => base.Model as NewCardModel;
+
+        public string Phone { get => Model?.Phone; set => Model.Phone = value; }
+        public string Code { get => Model?.Code; set => Model.Code = value; }
+        public string CardNumber { get => Model?.CardNumber; set => Model.CardNumber = value; }
+        public string ResendButtonText { get => Model?.ResendButtonText; set => Model.ResendButtonText = value; }
+        public int NumberSecondsBeforeSending { get => Model?.NumberSecondsBeforeSending ?? 0; set => Model.NumberSecondsBeforeSending = value; }
+        public bool IsCorrectSmsCode { get => Model?.IsCorrectSmsCode ?? false; set => Model.IsCorrectSmsCode = value; }
+        public bool CanSendSms => Model?.CanSendSms ?? false;
+
+        public RelayCommand ShowPhoneKeyboardCommand => new RelayCommand(_ => { Model?.ShowPhoneKeyboard(); });
+        public RelayCommand ShowSmsCodeKeyboardCommand => new RelayCommand(_ => { Model?.ShowSmsCodeKeyboard(); });
+        public RelayCommand ShowCardNumberKeyboardCommand => new RelayCommand(_ => { Model?.ShowCardNumberKeyboard(); });
+        public RelayCommand ClearingInputCommand => new RelayCommand(_ => { Model?.ClearingInput(); });
+        public RelayCommand SendSmsCodeCommand => new RelayCommand(_ => { Model?.SendSmsCode(); }, _ => CanSendSms);
+        public RelayCommand RegistrationCommand => new RelayCommand(_ => { Model?.NewCardRegistration(); }, _ => IsCorrectSmsCode);
+        public RelayCommand BackCommand => new RelayCommand(_ => { Model?.GoToBack(); });
+        public RelayCommand CloseCommand => new RelayCommand(_ => { Model?.ClosePopUp(); });
+
+        public NewCardViewModel() : base()
+        {
+            base.Model = base.Model ?? new NewCardModel();
+        }
+    }
+}
