@@ -9,8 +9,6 @@ namespace Awesome.Iiko.SailPlayClients
     {
         private readonly Random _random = new Random();
 
-        public SenderClient() { }
-
         // "Delivers" the code by writing it to the console and the log.
         public Responce<SmsCodeData> SendSmsCode(string phone)
         {

@@ -16,7 +16,6 @@ namespace Resto.Front.Api
 
         public List<string> Errors { get; } = new List<string>();
         public List<string> Notifications { get; } = new List<string>();
-        public IEnumerable<string> PluginMenuItems => _menuItems.Keys;
         public IOperationService Operations => this;
 
         public void AddMenuProduct(string code, string name, decimal price) => _menu.Add(new Product(code, name, price));
