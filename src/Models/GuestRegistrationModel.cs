@@ -548,6 +548,11 @@ namespace SailPlayPlugin.App.Wpf.Models
             catch (Exception e)
             {
                 Log.Error(e, e.Message);
+                _operationService.AddErrorMessage(
+                    "Смс код не был отправлен",
+                    "SailPlayPlugin",
+                    TimeSpan.FromSeconds(3)
+                );
             }
         }
 
@@ -563,10 +568,15 @@ namespace SailPlayPlugin.App.Wpf.Models
                 NumberSecondsBeforeSending = 30;
 
                 // DoWorkEventArgs.Cancel is false unless set, and nothing here sets it, so in
-                // practice only the counter ends the loop.
+                // practice the counter ends the loop, or a newer code's worker that replaced this
+                // one takes the counter over.
                 while (NumberSecondsBeforeSending > 0 || e.Cancel)
                 {
                     Thread.Sleep((int)TimeSpan.FromSeconds(1).TotalMilliseconds);
+                    if (sender != _sendCodeBackgroundWorker)
+                    {
+                        return;
+                    }
                     NumberSecondsBeforeSending = Math.Max(NumberSecondsBeforeSending - 1, 0);
                 }
             }

@@ -316,6 +316,12 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                 if (!string.IsNullOrWhiteSpace(userInfo.FirstName) && !string.IsNullOrWhiteSpace(userInfo.LastName) && !string.IsNullOrWhiteSpace(userInfo.MiddleName))
                 {
+                    // Without an order there is no guest info to show, so the session ends.
+                    if (!_orderId.HasValue)
+                    {
+                        PluginContext.ViewSession.Close();
+                        return;
+                    }
                     PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(_orderId.Value, _viewManager, _operationService, _onError));
                 }
                 else
@@ -352,6 +358,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             catch (Exception ex)
             {
                 Log.Error(ex, ex.Message);
+                _operationService.AddErrorMessage($"Смс код не был отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
             }
         }
 
@@ -364,6 +371,11 @@ namespace SailPlayPlugin.App.Wpf.Models
                 while (NumberSecondsBeforeSending > 0 || e.Cancel)
                 {
                     Thread.Sleep((int)TimeSpan.FromSeconds(1).TotalMilliseconds);
+                    // A worker replaced by a newer code's worker leaves the counter to it.
+                    if (sender != _sendCodeBackgroundWorker)
+                    {
+                        return;
+                    }
                     NumberSecondsBeforeSending = Math.Max(NumberSecondsBeforeSending - 1, 0);
                 }
             }

@@ -132,6 +132,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             catch (Exception e)
             {
                 Log.Error(e, e.Message);
+                _operationService.AddErrorMessage("Смс код не был отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
             }
         }
 
@@ -160,6 +161,11 @@ namespace SailPlayPlugin.App.Wpf.Models
             while (NumberSecondsBeforeSending > 0)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(1));
+                // A worker replaced by a newer code's worker leaves the counter to it.
+                if (sender != _sendCodeBackgroundWorker)
+                {
+                    return;
+                }
                 NumberSecondsBeforeSending = Math.Max(NumberSecondsBeforeSending - 1, 0);
             }
         }

@@ -92,6 +92,21 @@ namespace SailPlayPlugin.Tests
         }
 
         [Fact]
+        public void NewCardSmsCanBeSentAgainAfterANewPhone()
+        {
+            var host = TestHost.Start();
+            var model = new NewCardModel(null, host, host, null) { Phone = "79001112233" };
+
+            model.SendSmsCode();
+            SpinWait.SpinUntil(() => model.NumberSecondsBeforeSending > 0, 1000);
+            Assert.False(model.CanSendSms);
+
+            model.Phone = "79007778800";
+            Thread.Sleep(1100);
+            Assert.True(model.CanSendSms);
+        }
+
+        [Fact]
         public void PromocodePopUpKeepsOnlyACodeThatAnActionKnows()
         {
             var host = TestHost.Start();
