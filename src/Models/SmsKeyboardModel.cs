@@ -139,7 +139,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         /// <summary>
         /// Takes the SMS code on the host's keyboard.
         /// </summary>
-        public void ShowPromocodeKeyboard()
+        public void ShowSmsCodeKeyboard()
         {
             try
             {

@@ -23,7 +23,7 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
         /// confirmed.
         /// </summary>
         public RelayCommand SendCodeButtonCommand => new RelayCommand(_ => { Model?.SendSmsCode(); }, _ => { return (NumberSecondsBeforeSending == 0 && !IsCorrectSmsCode); });
-        public RelayCommand ShowSmsCodeKeyboardCommand => new RelayCommand(_ => { Model?.ShowPromocodeKeyboard(); });
+        public RelayCommand ShowSmsCodeKeyboardCommand => new RelayCommand(_ => { Model?.ShowSmsCodeKeyboard(); });
         /// <summary>
         /// Cancel and Ok are mutually exclusive: Ok needs a confirmed code, Cancel is disabled once
         /// it is confirmed.
