@@ -173,7 +173,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                         return inputDate < currentDate;
                     }
-                    catch (FormatException e)
+                    catch (FormatException)
                     {
                         // Only FormatException is caught; any other exception from parsing
                         // propagates to the keyboard handler's catch.

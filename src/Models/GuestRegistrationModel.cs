@@ -572,7 +572,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 // one takes the counter over.
                 while (NumberSecondsBeforeSending > 0 || e.Cancel)
                 {
-                    Thread.Sleep((int)TimeSpan.FromSeconds(1).TotalMilliseconds);
+                    Thread.Sleep(TimeSpan.FromSeconds(1));
                     if (sender != _sendCodeBackgroundWorker)
                     {
                         return;

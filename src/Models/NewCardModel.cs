@@ -281,12 +281,12 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                 if (mergeUser == null || mergeUser.Status != ResponceStatus.Success)
                 {
-                    _operationService.AddErrorMessage($"Не удалось зарегистрировать новую карту гостя", "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                    _operationService.AddErrorMessage("Не удалось зарегистрировать новую карту гостя", "SailPlayPlugin", TimeSpan.FromSeconds(3));
                     return;
                 }
 
                 userInfo = mergeUser;
-                _operationService.AddNotificationMessage($"Новая карта зарегистрирована", "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                _operationService.AddNotificationMessage("Новая карта зарегистрирована", "SailPlayPlugin", TimeSpan.FromSeconds(3));
 
 
                 if (_orderId.HasValue)
@@ -296,7 +296,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     userInfo = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, $"{_phone}"), 1).Data;
                     if (userInfo == null || userInfo.Status != ResponceStatus.Success)
                     {
-                        _operationService.AddErrorMessage($"Не удалось получить информацию о госте", "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                        _operationService.AddErrorMessage("Не удалось получить информацию о госте", "SailPlayPlugin", TimeSpan.FromSeconds(3));
                         return;
                     }
 
@@ -343,7 +343,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 var response = PluginContext.SenderClient.SendSmsCode(_phone).Data;
                 if (response != null && response.Status == ResponceStatus.Success)
                 {
-                    _operationService.AddNotificationMessage($"Смс код отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                    _operationService.AddNotificationMessage("Смс код отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
                     _sendedSmsCode = response.SmsCode;
 
                     _sendCodeBackgroundWorker = new BackgroundWorker();
@@ -352,13 +352,13 @@ namespace SailPlayPlugin.App.Wpf.Models
                 }
                 else
                 {
-                    _operationService.AddErrorMessage($"Смс код не был отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                    _operationService.AddErrorMessage("Смс код не был отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
                 }
             }
             catch (Exception ex)
             {
                 Log.Error(ex, ex.Message);
-                _operationService.AddErrorMessage($"Смс код не был отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
+                _operationService.AddErrorMessage("Смс код не был отправлен", "SailPlayPlugin", TimeSpan.FromSeconds(3));
             }
         }
 
@@ -370,7 +370,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                 while (NumberSecondsBeforeSending > 0 || e.Cancel)
                 {
-                    Thread.Sleep((int)TimeSpan.FromSeconds(1).TotalMilliseconds);
+                    Thread.Sleep(TimeSpan.FromSeconds(1));
                     // A worker replaced by a newer code's worker leaves the counter to it.
                     if (sender != _sendCodeBackgroundWorker)
                     {
