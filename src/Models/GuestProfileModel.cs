@@ -104,7 +104,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         }
 
         /// <summary>
-        /// Отчество гостя гостя
+        /// Отчество гостя
         /// </summary>
         public string MiddleName
         {

@@ -49,7 +49,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         /// Runs the resend countdown off the UI thread; a new worker is created for each successful
         /// send.
         /// </summary>
-        private BackgroundWorker _sendCodeBackgroundWorker;  // Фоноывй поток для обратного отсчета
+        private BackgroundWorker _sendCodeBackgroundWorker;  // Фоновый поток для обратного отсчета
 
         /// <summary>
         /// Флаг корректности кода
@@ -299,7 +299,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         }
 
         /// <summary>
-        /// Очать поле ввода телефона
+        /// Очистить поле ввода телефона
         /// </summary>
         public void ClearingInput() => Phone = string.Empty;
 
